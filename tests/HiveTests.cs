@@ -74,14 +74,15 @@ public class HiveTests : IDisposable
     public void TickRareRepairsOwnThingsInRangeAndNothingElse()
     {
         map.roofedCells.Add(new IntVec3(10, 0, 12));
-        Thing[] repaired = Gear(new Pawn()).Append(hive).Append(Spawn(new Building(), 11, 10))
+        Pawn colonist = new Pawn();
+        Thing[] repaired = Gear(colonist).Append(hive).Append(Spawn(new Building(), 11, 10))
             .Append(Spawn(new Thing(), 10, 12, ThingCategory.Item)).ToArray();
         Pawn prisoner = new Pawn { IsPrisoner = true };
-        Thing[] untouched = Gear(prisoner).Append(prisoner).Append(Spawn(new Building(), 9, 10))
+        Thing[] untouched = Gear(prisoner).Append(prisoner).Append(colonist).Append(Spawn(new Building(), 9, 10))
             .Append(Spawn(new Building(), 11, 11)).Append(Spawn(new Thing(), 10, 8, ThingCategory.Item))
             .Append(Spawn(new Corpse(), 10, 12, ThingCategory.Item)).Append(Spawn(new Building(), 10, 16)).ToArray();
-        untouched[4].Faction = new Faction();
-        untouched[5].def.useHitPoints = false;
+        untouched[5].Faction = new Faction();
+        untouched[6].def.useHitPoints = false;
 
         Tick();
 
